@@ -6,6 +6,7 @@ using VirtualRadar.Interface.Configuration;
 using VirtualRadar.Interface;
 using VirtualRadar.Interface.WebSite;
 using System.Net.Sockets;
+using Microsoft.Practices.Unity;
 
 namespace VirtualRadar
 {

@@ -5,6 +5,7 @@ using System.Text;
 using System.IO;
 using System.Net;
 using Microsoft.Practices.Unity;
+using VirtualRadar.Interface;
 using VirtualRadar.Interface.BaseStation;
 using VirtualRadar.Interface.Configuration;
 using VirtualRadar.Library;
@@ -92,7 +93,8 @@ namespace VirtualRadar.WebContent
         /// <param name="context"></param>
         /// <param name="mimeType"></param>
         /// <param name="configuration"></param>
-        public override void ServePage(string page, HttpListenerContext context, string mimeType, Configuration configuration)
+        /// <returns></returns>
+        public override WebContentClassification ServePage(string page, HttpListenerContext context, string mimeType, Configuration configuration)
         {
             var text = new StringBuilder();
             text.AppendLine("{");
@@ -138,6 +140,8 @@ namespace VirtualRadar.WebContent
             text.AppendLine("  ]");
             text.AppendLine("}");
             SendText(context, text.ToString());
+
+            return WebContentClassification.Json;
         }
     }
 }
