@@ -20,9 +20,9 @@ namespace VirtualRadar
 
         #region Properties
         /// <summary>
-        /// Gets the writer that messages are logged to. It can be written to from any thread.
+        /// Gets or sets the writer that messages are logged to. It can be written to from any thread.
         /// </summary>
-        public static TextWriter Log { get; private set; }
+        public static TextWriter Log { get; set; }
 
         /// <summary>
         /// Gets the events that are raised for the whole program.

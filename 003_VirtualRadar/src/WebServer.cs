@@ -338,10 +338,14 @@ namespace VirtualRadar
                             context.Response.OutputStream.Close();
                         } else {
                             context.Response.KeepAlive = true;
+                            // Under Mono the request loses its connection when a page closes the
+                            // response to a browser that asked to close the connection, so the
+                            // browser's end point is read before the page is served.
+                            IPEndPoint remoteEndPoint = context.Request.RemoteEndPoint;
                             WebContentClassification contentClassification = pageToServe.ServePage(scanAddress, context, mimeType, _Configuration);
                             // ContentLength64 is read after ServePage, so it reports whatever
                             // length the page set.
-                            OnWebPageRequestServiced(new WebPageRequestServicedEventArgs(address, context.Request.RemoteEndPoint.ToString(), context.Request.RemoteEndPoint.Address.ToString(), context.Response.ContentLength64, contentClassification));
+                            OnWebPageRequestServiced(new WebPageRequestServicedEventArgs(address, remoteEndPoint.ToString(), remoteEndPoint.Address.ToString(), context.Response.ContentLength64, contentClassification));
                         }
                     }
                 }
