@@ -71,7 +71,6 @@ namespace VirtualRadar
 
             IConfigurationStorage configurationStorage = IocContainer.Container.Resolve<IConfigurationStorage>();
             Directory.CreateDirectory(configurationStorage.Folder);
-            if(_ConfigurationWatcher != null) _ConfigurationWatcher.Dispose();
             _ConfigurationWatcher = new FileSystemWatcher(configurationStorage.Folder, ConfigurationStorage.FileName);
             _ConfigurationWatcher.Changed += ConfigurationFileChanged;
             _ConfigurationWatcher.Created += ConfigurationFileChanged;

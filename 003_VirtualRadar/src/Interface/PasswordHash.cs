@@ -24,7 +24,7 @@ namespace VirtualRadar.Interface
         public bool PasswordMatches(string password)
         {
             using(SHA256 sha256 = SHA256.Create()) {
-                byte[] hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(password ?? ""));
+                byte[] hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(password));
                 return Buffer != null && hash.SequenceEqual(Buffer);
             }
         }

@@ -31,7 +31,7 @@ namespace VirtualRadar.Library
             BaseStationOutline result = new BaseStationOutline() { Name = name };
             List<PointF> set = new List<PointF>();
 
-            using(StringReader reader = new StringReader(text ?? "")) {
+            using(StringReader reader = new StringReader(text)) {
                 for(string line = reader.ReadLine();line != null;line = reader.ReadLine()) {
                     line = line.Trim();
                     if(line.Length == 0 || line[0] == ';') continue;
