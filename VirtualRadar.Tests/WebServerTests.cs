@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography;
@@ -6,6 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.Practices.Unity;
+using VirtualRadar.Interface;
 using VirtualRadar.Interface.Configuration;
 using VirtualRadar.Library;
 using Xunit;
@@ -93,6 +95,21 @@ namespace VirtualRadar.Tests
         }
     }
 
+    /// <summary>
+    /// A page that sends back the value of one field of a posted form, as a page built on WebPage reads it.
+    /// </summary>
+    class FormFieldPage : WebPage
+    {
+        public override string Address { get { return "Field.txt"; } }
+        public override List<string> Addresses { get { return null; } }
+
+        public override WebContentClassification ServePage(string page, HttpListenerContext context, string mimeType, Configuration configuration)
+        {
+            SendText(context, GetNameValuePairValue(GetPostContent(context), "text"));
+            return WebContentClassification.Json;
+        }
+    }
+
     public class WebServerTests : IClassFixture<ServerFixture>
     {
         private ServerFixture _Server;
@@ -175,6 +192,22 @@ namespace VirtualRadar.Tests
             var text = _Server.GetText("Outlines.json");
             Assert.Contains("Second", text);
             Assert.DoesNotContain("First", text);
+        }
+
+        [Fact]
+        public void A_posted_form_field_keeps_its_encoded_ampersands_and_equals_signs()
+        {
+            _Server.Configure(null);
+            var page = new FormFieldPage();
+            _Server.Server.AddWebPage(page);
+            try {
+                using(var client = new WebClient()) {
+                    client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                    Assert.Equal("salt & pepper=1+1", client.UploadString(String.Format("http://127.0.0.1:{0}/VirtualRadar/Field.txt", WebServer.Port), "text=salt+%26+pepper%3D1%2B1&other=2"));
+                }
+            } finally {
+                _Server.Server.RemoveWebPage(page);
+            }
         }
 
         [Fact]

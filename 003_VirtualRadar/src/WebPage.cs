@@ -300,10 +300,9 @@ namespace VirtualRadar
             // length is never read and comes back as null.
             if(context.Request.ContentLength64 > 0) {
                 using(StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) {
+                    // The body is returned still URL-encoded, so an encoded "&" or "=" inside a
+                    // value is not taken as a separator. GetNameValuePairValue decodes each pair.
                     post = reader.ReadToEnd();
-                    // The whole body is URL-decoded before it is split. Any encoded "&" or "="
-                    // inside a value therefore becomes a real separator for GetNameValuePairValue.
-                    if(!String.IsNullOrEmpty(post)) post = HttpUtility.UrlDecode(post);
                 }
             }
 
@@ -327,7 +326,7 @@ namespace VirtualRadar
                 var nameValuePair = nameValuePairs.Split('&');
                 foreach(var nameValue in nameValuePair) {
                     var segments = nameValue.Split('=');
-                    if(segments.Length > 0 && segments[0].ToUpperInvariant() == name) {
+                    if(segments.Length > 0 && HttpUtility.UrlDecode(segments[0]).ToUpperInvariant() == name) {
                         // A matching name with no "=" stops the search and returns null, even if a
                         // later pair has the same name with a value.
                         if(segments.Length < 2) {
@@ -335,7 +334,7 @@ namespace VirtualRadar
                         } else {
                             // Only the text up to a second "=" is returned; for example "A=b=c"
                             // gives "b".
-                            result = segments[1];
+                            result = HttpUtility.UrlDecode(segments[1]);
                             break;
                         }
                     }

@@ -151,9 +151,10 @@ namespace VirtualRadar
 
         protected virtual void Dispose(bool disposing)
         {
-            // Only the managed listener is released, and only when called from Dispose. The
-            // finalizer path does nothing.
+            // Only the configuration handler and the managed listener are released, and only when
+            // called from Dispose. The finalizer path does nothing.
             if(disposing) {
+                Program.GlobalEvents.ConfigurationChanged -= GlobalEvents_ConfigurationChanged;
                 ((IDisposable)_Listener).Dispose();
             }
         }
@@ -223,7 +224,7 @@ namespace VirtualRadar
             // Passwords accepted under the previous configuration must not outlive a change to the
             // configured user or password hash. Clearing the cache before reloading forces every
             // password to be checked again.
-            _KnownGoodPasswords.Clear();
+            lock(_KnownGoodPasswords) _KnownGoodPasswords.Clear();
 
             IConfigurationStorage configurationStorage = VirtualRadar.Library.IocContainer.Container.Resolve<IConfigurationStorage>();
             _Configuration = configurationStorage.Load();
@@ -395,13 +396,16 @@ namespace VirtualRadar
                 // The cache holds plain passwords that have already matched the hash, so the hash
                 // is checked once per distinct password. It is only consulted after the user name
                 // matches.
-                result = _KnownGoodPasswords.Contains(user.Password);
-                if(!result) {
-                    // A null hash accepts any password for the configured user. A password that
-                    // passes is added to the cache.
-                    result = _Configuration.WebServerSettings.BasicAuthenticationPasswordHash == null || _Configuration.WebServerSettings.BasicAuthenticationPasswordHash.PasswordMatches(user.Password);
-                    if(result) {
-                        _KnownGoodPasswords.Add(user.Password);
+                // Requests are handled on thread-pool callbacks, so every access takes the lock.
+                lock(_KnownGoodPasswords) {
+                    result = _KnownGoodPasswords.Contains(user.Password);
+                    if(!result) {
+                        // A null hash accepts any password for the configured user. A password that
+                        // passes is added to the cache.
+                        result = _Configuration.WebServerSettings.BasicAuthenticationPasswordHash == null || _Configuration.WebServerSettings.BasicAuthenticationPasswordHash.PasswordMatches(user.Password);
+                        if(result) {
+                            _KnownGoodPasswords.Add(user.Password);
+                        }
                     }
                 }
             }
