@@ -72,9 +72,14 @@ namespace VirtualRadar.Tests
             return folder;
         }
 
+        internal static string Url(string address)
+        {
+            return String.Format("http://127.0.0.1:{0}/VirtualRadar/{1}", WebServer.Port, address);
+        }
+
         internal HttpWebResponse Get(string address, string user = null, string password = null)
         {
-            var request = (HttpWebRequest)WebRequest.Create(String.Format("http://127.0.0.1:{0}/VirtualRadar/{1}", WebServer.Port, address));
+            var request = (HttpWebRequest)WebRequest.Create(Url(address));
             request.AllowAutoRedirect = false;
             request.KeepAlive = false;
             if(user != null) request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
@@ -203,7 +208,7 @@ namespace VirtualRadar.Tests
             try {
                 using(var client = new WebClient()) {
                     client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                    Assert.Equal("salt & pepper=1+1", client.UploadString(String.Format("http://127.0.0.1:{0}/VirtualRadar/Field.txt", WebServer.Port), "text=salt+%26+pepper%3D1%2B1&other=2"));
+                    Assert.Equal("salt & pepper=1+1", client.UploadString(ServerFixture.Url("Field.txt"), "text=salt+%26+pepper%3D1%2B1&other=2"));
                 }
             } finally {
                 _Server.Server.RemoveWebPage(page);
