@@ -51,7 +51,7 @@ namespace VirtualRadar.Tests
             var hash = password == null ? "" : String.Format("<BasicAuthenticationPasswordHash><Buffer>{0}</Buffer></BasicAuthenticationPasswordHash>",
                 Convert.ToBase64String(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(password))));
             var restarts = Regex.Matches(Log, "Listening on").Count;
-            File.WriteAllText(Path.Combine(Folder, "Configuration.xml"), String.Format(
+            File.WriteAllText(Path.Combine(Folder, ConfigurationStorage.FileName), String.Format(
                 "<Configuration><WebServerSettings><AuthenticationScheme>{0}</AuthenticationScheme><BasicAuthenticationUser>{1}</BasicAuthenticationUser>{2}</WebServerSettings>" +
                 "<BaseStationSettings><OutlinesFolder>{3}</OutlinesFolder></BaseStationSettings></Configuration>", scheme, user, hash, outlinesFolder));
             Assert.True(WaitFor(() => Regex.Matches(Log, "Listening on").Count > restarts), "the server did not restart");
@@ -74,7 +74,7 @@ namespace VirtualRadar.Tests
 
         internal static string Url(string address)
         {
-            return String.Format("http://127.0.0.1:{0}/VirtualRadar/{1}", WebServer.Port, address);
+            return WebServer.LocalAddress + "/" + address;
         }
 
         internal HttpWebResponse Get(string address, string user = null, string password = null)
